@@ -741,7 +741,7 @@ namespace HotelSources
             sb.Append("<checkout date='" + BookRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "'/>");
             sb.Append("<city code='" + Hids[0].Split('|')[0] + "'/>");
             sb.Append("<availonly value='true'/>");
-            sb.Append("<hotel code='" + BookRequest.Accommodation.RoomTypeCode.Split('^')[0].Split('|')[BookRequest.Accommodation.RoomTypeCode.Split('^')[0].Split('|').Length - 3] + "' agreement='" + Hids[0].Split('|')[1] + "'/>");
+            sb.Append("<hotel code='" + Hids[Hids.Length - 1].Split('|')[Hids[Hids.Length - 1].Split('|').Length - 3] + "' agreement='" + Hids[0].Split('|')[1] + "'/>");
             sb.Append("<reference code='BOOK" + new Random().Next(90000, 100000).ToString() + "'/>");
             sb.Append("<details>");
 
