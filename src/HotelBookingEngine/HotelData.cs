@@ -42,8 +42,6 @@ namespace HotelBookingEngine
     {
         public static void GetCommonHotelInfo(DataSet dsHotelData, string supplier, ref HotelSearchRS response, ref HotelStay hotelStay)
         {
-            if (dsHotelData.Tables.Count == 0)
-                return;
             string hotelCode = hotelStay.BasicPropertyInfo.HotelCode;
             DataRow row = dsHotelData.Tables[0].Rows.Cast<DataRow>().FirstOrDefault(o => Convert.ToString(o[supplier]) == hotelCode);
             if (row == null)

@@ -52,7 +52,9 @@ namespace WhlSupplier
                 {
                     return;
                 }
-                string query = new StreamReader(context.Request.InputStream).ReadToEnd();
+                string query;
+                using (StreamReader reader = new StreamReader(context.Request.InputStream))
+                    query = reader.ReadToEnd();
                 byte[] answer = Encoding.UTF8.GetBytes(Answer(query));
                 context.Response.ContentType = "text/xml; charset=utf-8";
                 context.Response.OutputStream.Write(answer);
