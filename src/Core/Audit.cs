@@ -45,8 +45,9 @@ namespace Core
 
         public static string FetchHotelXml(string name)
         {
+            string path = XmlPath(name);
             lock (FileLock)
-                return File.Exists(XmlPath(name)) ? File.ReadAllText(XmlPath(name)) : string.Empty;
+                return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
         }
 
         public static bool IsExist(string name)

@@ -7,9 +7,10 @@ using System.Text;
 using System.Xml.Linq;
 using WhlSupplier;
 
-WhlSupplierServer server = new WhlSupplierServer(args.Length > 0 ? args[0] : "http://localhost:8085/");
+string prefix = args.Length > 0 ? args[0] : "http://localhost:8085/";
+WhlSupplierServer server = new WhlSupplierServer(prefix);
 server.Start();
-Console.WriteLine("WHL supplier stand-in listening on " + (args.Length > 0 ? args[0] : "http://localhost:8085/"));
+Console.WriteLine("WHL supplier stand-in listening on " + prefix);
 Thread.Sleep(Timeout.Infinite);
 
 namespace WhlSupplier
