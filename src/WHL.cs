@@ -17,10 +17,10 @@ namespace HotelSources
 {
     public class WHL : IHotel
     {
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
-        public static string _ClientId = string.Empty;
-        public static string HotelActionURL = "http://kalima.worldwidehotelink.com/call.php";
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
+        public string _ClientId = string.Empty;
+        public static string HotelActionURL = "https://kalima.worldwidehotelink.com/call.php";
 
         private HotelSearchRQ _searchRequest;
         private decimal ConversionRate = 1;
@@ -439,7 +439,7 @@ namespace HotelSources
                                 foreach (XmlNode rooaddinfo in roomData.SelectNodes("remarks/remark"))
                                 {
                                     if (rooaddinfo.Attributes["code"] != null && rooaddinfo.Attributes["code"].InnerText.ToLower().Contains("promo"))
-                                        roomtype.Offer += rooaddinfo.Attributes["code"] != null ? rooaddinfo.Attributes["code"].InnerText + "|" + rooaddinfo.Attributes["text"].InnerText : rooaddinfo.Attributes["text"].InnerText + ",";
+                                        roomtype.Offer += (rooaddinfo.Attributes["code"] != null ? rooaddinfo.Attributes["code"].InnerText + "|" + rooaddinfo.Attributes["text"].InnerText : rooaddinfo.Attributes["text"].InnerText) + ",";
                                     else
                                         roomtype.AdditionalDetails += rooaddinfo.Attributes["text"].InnerText + "<br/>";
 
@@ -495,9 +495,9 @@ namespace HotelSources
 
                                     PanaltyDetails.AmountPercent = new HotelBookingEngine.AmountPercentType();
                                     PanaltyDetails.AmountPercent.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
-                                    PanaltyDetails.AmountPercent.Amount = roomtype.TotalPrice;
+                                    PanaltyDetails.AmountPercent.Amount = Math.Round(roomtype.TotalPrice * ConversionRate, 2);
 
-                                    Cnclp.Amount = Math.Round(roomtype.TotalPrice);
+                                    Cnclp.Amount = Math.Round(roomtype.TotalPrice * ConversionRate);
                                     Cnclp.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                     Cnclp.Start = Convert.ToDateTime(roomData.Attributes["deadline"].InnerText).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                     Cnclp.Room = roomnum.ToString();
@@ -730,7 +730,7 @@ namespace HotelSources
             sb.Append("<user>" + _userName + "</user>");
             sb.Append("<password>" + _password + "</password>");
             sb.Append("<version>1.6.2</version>");
-            sb.Append("<timestamp>" + DateTime.Now.ToString("YYYYMMGGhhmmss") + "</timestamp>");
+            sb.Append("<timestamp>" + DateTime.Now.ToString("yyyyMMddHHmmss") + "</timestamp>");
             sb.Append("<distributor>5</distributor>");
             sb.Append("</header>");
             sb.Append("<query type='book' product='hotel'>");
@@ -884,7 +884,7 @@ namespace HotelSources
                     strPreallocation.Append("<user>" + _userName + "</user>");
                     strPreallocation.Append("<password>" + _password + "</password>");
                     strPreallocation.Append("<version>1.6.1</version>");
-                    strPreallocation.Append("<timestamp>" + DateTime.Now.ToString("YYYYMMDDhhmmss") + "</timestamp>");
+                    strPreallocation.Append("<timestamp>" + DateTime.Now.ToString("yyyyMMddHHmmss") + "</timestamp>");
                     strPreallocation.Append("</header>");
                     strPreallocation.Append("<query type='cancel' product='hotel'>");
                     strPreallocation.Append("<reference code='" +

@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using HotelBookingEngine;
 using HotelSources;
@@ -24,6 +26,8 @@ namespace Backend.Tests
             probe.Stop();
             server = new WhlSupplierServer("http://localhost:" + port + "/");
             server.Start();
+            // the stand-in answers on pool threads while WHL's parallel searches block theirs
+            ThreadPool.SetMinThreads(64, 64);
             WHL.HotelActionURL = "http://localhost:" + port + "/call.php";
         }
 
@@ -149,6 +153,29 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void Search_TwoAgentsAtOnce_EachSendsItsOwnCredentials()
+        {
+            bool done = false;
+            Task otherAgent = Task.Run(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    HotelSearchRQ wrongPassword = SearchRQ("LON");
+                    wrongPassword.AgentSupplierMapping[0].Password = "wrong";
+                    HotelSearchRS refused = new HotelSearchRS { HotelStays = new List<HotelStay>(), Filter = new Filter() };
+                    new WHL().Search(wrongPassword, ref refused);
+                    Assert.Empty(refused.HotelStays);
+                }
+            });
+
+            HotelSearchRS response = Search(SearchRQ(string.Join(",", Enumerable.Repeat("LON", 30))));
+            Volatile.Write(ref done, true);
+            otherAgent.Wait();
+
+            Assert.Equal(60, response.HotelStays.Count);
+        }
+
+        [Fact]
         public void Price_GivesRoomTypesAfterSearchAndOnItsOwn()
         {
             HotelSearchRQ request = SearchRQ("LON");
@@ -165,7 +192,7 @@ namespace Backend.Tests
             Assert.Equal("Free CXL until " + CheckIn.AddDays(-5).ToString("dd/MM/yyyy"), breakfast.CnxPolicy);
             CancelPenaltyType penalty = Assert.Single(breakfast.CancelPolicies.CancelPenalties);
             Assert.Equal(CheckIn.AddDays(-5), penalty.Start);
-            Assert.Equal(720m, penalty.AmountPercent.Amount);
+            Assert.Equal(864m, penalty.AmountPercent.Amount);
 
             HotelSearchRQ alone = SearchRQ("LON");
             alone.EchoToken = "PRICE";
