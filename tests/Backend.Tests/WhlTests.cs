@@ -74,10 +74,10 @@ namespace Backend.Tests
             };
         }
 
-        private HotelSearchRS Search(HotelSearchRQ request)
+        private HotelSearchRS Search(HotelSearchRQ request, IHotel searcher = null)
         {
             HotelSearchRS response = new HotelSearchRS { HotelStays = new List<HotelStay>(), Filter = new Filter() };
-            hotel.Search(request, ref response);
+            (searcher ?? hotel).Search(request, ref response);
             return response;
         }
 
@@ -162,9 +162,7 @@ namespace Backend.Tests
                 {
                     HotelSearchRQ wrongPassword = SearchRQ("LON");
                     wrongPassword.AgentSupplierMapping[0].Password = "wrong";
-                    HotelSearchRS refused = new HotelSearchRS { HotelStays = new List<HotelStay>(), Filter = new Filter() };
-                    new WHL().Search(wrongPassword, ref refused);
-                    Assert.Empty(refused.HotelStays);
+                    Assert.Empty(Search(wrongPassword, new WHL()).HotelStays);
                 }
             });
 
