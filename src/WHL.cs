@@ -2,15 +2,12 @@ using System;
 using System.Text;
 using System.Linq;
 using System.Xml;
-using System.Xml.Serialization;
 using System.Net;
 using System.IO;
 using Core;
 using HotelBookingEngine;
 using System.Configuration;
-using System.Security.Cryptography;
 using System.Collections.Generic;
-using System.Xml.Linq;
 using System.Threading.Tasks;
 
 namespace HotelSources
@@ -40,7 +37,7 @@ namespace HotelSources
                     int SupplierCount = 0, ParseCount = 0;
                     if (string.IsNullOrEmpty(_searchRequest.Request.MealType) && !Audit.IsExist("WHL/Search/RS_" + traceid) || _searchRequest.Request.HotelRef != null)
                     {
-                        string pRequest = string.Empty, SearchRS = string.Empty; ;
+                        string pRequest = string.Empty, SearchRS = string.Empty;
                         try
                         {
                             if (pSearchRequest.Request.HotelCity.WhlCode.Contains(","))
@@ -207,7 +204,6 @@ namespace HotelSources
 
         private string GetSearchRQ(string CityCode = "")
         {
-            Request Request = _searchRequest.Request;
             var sbSearch = new StringBuilder();
             sbSearch.Append("<envelope>");
             sbSearch.Append("<header>");
@@ -265,7 +261,6 @@ namespace HotelSources
                 XmlNode root = xmldoc.SelectSingleNode("//envelope/response");
                 if (root != null)
                 {
-                    List<string> Mealgroup = new List<string>();
                     decimal minRate = 0;
                     string TempMealType = string.Empty;
                     string PriceRsMinMealType = string.Empty;
@@ -293,7 +288,7 @@ namespace HotelSources
                         hotelStay.BasicPropertyInfo.HotelCode = node.Attributes["code"].InnerText;
                         HotelProperty.GetCommonHotelInfo(_searchRequest.dsHotelData, "WHL", ref response, ref hotelStay);
 
-                        hotelStay.BasicPropertyInfo.HotelCode = hotelStay.BasicPropertyInfo.HotelCode + (!string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType.ToString() : "");
+                        hotelStay.BasicPropertyInfo.HotelCode = hotelStay.BasicPropertyInfo.HotelCode + (!string.IsNullOrEmpty(_searchRequest.Request.MealType) ? "|" + _searchRequest.Request.MealType : "");
 
                         root = node.Attributes["name"];
                         if (root != null && string.IsNullOrEmpty(hotelStay.BasicPropertyInfo.HotelName)) hotelStay.BasicPropertyInfo.HotelName = root.InnerText;
@@ -373,8 +368,6 @@ namespace HotelSources
                 RoomStayCandidatesType[] RoomRequested = _searchRequest.Request.Rooms;
                 string TempMealType = string.Empty;
                 HotelRoomRS hotelRoomRS = new HotelRoomRS();
-                List<RoomsType> RoomTypes = new List<RoomsType>();
-                List<RoomsType> onlyoffer = null;
                 List<RoomsType> AllRTypes = new List<RoomsType>();
                 BasicAmenity Category = new BasicAmenity();
                 string TempOtherFacilities = string.Empty;
@@ -386,7 +379,6 @@ namespace HotelSources
                 hotelRoomRS.TimeStamp = DateTime.Now;
                 hotelRoomRS.SourceId = (int)HotelSource.GTA;
 
-                Request request = _searchRequest.Request;
                 if (_searchRequest.GeneralInfo.RequestedCurrency != "GBP")
                     ConversionRate = _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == "GBP").FirstOrDefault().CurrentConversionFactor;
                 XmlNode root = roomDoc.SelectSingleNode("HotelResults/envelope/response");
@@ -423,7 +415,6 @@ namespace HotelSources
                             HotelProperty.GetCityInfo(ref hotelRoomRS, _searchRequest.Request.HotelCity);
 
 
-                            RoomsType Temproomtype = new RoomsType();
                             AllRTypes = new List<RoomsType>();
                             List<string> Roomalltype = new List<string>();
                             List<string> RoomBasics = new List<string>();
@@ -498,13 +489,13 @@ namespace HotelSources
                                     PanaltyDetails.AmountPercent.Amount = Math.Round(roomtype.TotalPrice * ConversionRate, 2);
 
                                     Cnclp.Amount = Math.Round(roomtype.TotalPrice * ConversionRate);
-                                    Cnclp.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                    Cnclp.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                     Cnclp.Start = Convert.ToDateTime(roomData.Attributes["deadline"].InnerText).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
                                     Cnclp.Room = roomnum.ToString();
                                     CancelDetails.Add(Cnclp);
                                     int Nights = _searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days;
                                     PanaltyDetails.AmountPercent.NmbrOfNights = Nights;
-                                    CancelPolicy.getCancelPolicyDeadLine(ref PanaltyDetails, _searchRequest.Agent, Convert.ToDateTime(strDeadLine), Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start), traceid, "WHL", ref CancelPenalties);
+                                    CancelPolicy.getCancelPolicyDeadLine(ref PanaltyDetails, _searchRequest.Agent, Convert.ToDateTime(strDeadLine), _searchRequest.Request.StayDateRange.Start, traceid, "WHL", ref CancelPenalties);
 
 
                                     CancelPolicies.CancelPenalties = CancelPenalties.ToArray();
@@ -513,10 +504,10 @@ namespace HotelSources
                                 {
                                     CommonCancelPolicy Cnclp = new CommonCancelPolicy();
                                     Cnclp.Amount = Math.Round(Convert.ToDecimal(roomData.Attributes["total"].InnerText) * ConversionRate, 2);
-                                    Cnclp.End = Convert.ToDateTime(_searchRequest.Request.StayDateRange.Start);
-                                    Cnclp.Start = Convert.ToDateTime(DateTime.Now);
+                                    Cnclp.End = _searchRequest.Request.StayDateRange.Start;
+                                    Cnclp.Start = DateTime.Now;
                                     Cnclp.Room = roomnum.ToString();
-                                    CancelDetails.Add((Cnclp));
+                                    CancelDetails.Add(Cnclp);
                                     CancelPolicy.getDefaultCancelPolicy(ref CancelPolicies, _searchRequest.Request.StayDateRange.End);
                                 }
 
@@ -527,7 +518,6 @@ namespace HotelSources
                                 List<CommonCancelPolicy> AllCancelDetails = CancelDetails.Where(o => o.Start.Date <= DateTime.Now.Date && o.Amount != 0).ToList();
 
                                 List<HotelBookingEngine.CancelPenaltyType> AllCancelPenalties = new List<HotelBookingEngine.CancelPenaltyType>();
-                                List<CommonCancelPolicy> Cancels = new List<CommonCancelPolicy>();
 
 
                                 List<string> DateList = new List<string>();
@@ -547,8 +537,8 @@ namespace HotelSources
                                         ammp.Amount = 0;
                                         ammp.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
                                         ppertype.AmountPercent = ammp;
-                                        ppertype.Start = Convert.ToDateTime(DateTime.Now.Date).Date;
-                                        ppertype.End = Convert.ToDateTime(Start[0].Date).Date;
+                                        ppertype.Start = DateTime.Now.Date;
+                                        ppertype.End = Start[0].Date;
                                         AllCancelPenalties.Add(ppertype);
                                     }
                                 }
@@ -557,14 +547,14 @@ namespace HotelSources
                                 DateList = DateList.Distinct().ToList();
                                 for (int i = 0; i < DateList.Count(); i++)
                                 {
-                                    List<CommonCancelPolicy> SameCntl = CancelDetails.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date).ToList();
+                                    List<CommonCancelPolicy> SameCntl = CancelDetails.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].Split('_')[1]).Date).ToList();
                                     HotelBookingEngine.CancelPenaltyType ppertype = new HotelBookingEngine.CancelPenaltyType();
                                     HotelBookingEngine.AmountPercentType ammp = new HotelBookingEngine.AmountPercentType();
                                     ammp.Amount = SameCntl.Sum(o => o.Amount);
                                     ammp.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
                                     ppertype.AmountPercent = ammp;
-                                    ppertype.Start = Convert.ToDateTime(DateList[i].ToString().Split('_')[0]).Date;
-                                    ppertype.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                                    ppertype.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
+                                    ppertype.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                                     AllCancelPenalties.Add(ppertype);
                                 }
 
@@ -582,8 +572,8 @@ namespace HotelSources
                                         ammp.Amount = AllCancelPenalties[0].AmountPercent.Amount;
                                         ammp.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
                                         ppertype.AmountPercent = ammp;
-                                        ppertype.Start = Convert.ToDateTime(DateTime.Now.Date).Date;
-                                        ppertype.End = Convert.ToDateTime(DateList[i].ToString().Split('_')[1]).Date;
+                                        ppertype.Start = DateTime.Now.Date;
+                                        ppertype.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                                         AllCancelPenalties.Clear();
                                         AllCancelPenalties.Add(ppertype);
                                     }
@@ -606,8 +596,7 @@ namespace HotelSources
 
                                 string encode = "|" + EncryptInfo(Convert.ToString(roomtype.TotalPrice), roomData.Attributes["currency"].InnerText, CancellationDate);
 
-                                RoomsType Cloneroomtype = roomtype;
-                                Cloneroomtype.RoomTypeCode = Cloneroomtype.RoomTypeCode + "|" + hotelRoomRS.HotelCode.ToString().Split('|')[1] + "|" + hotelRoomRS.SourceId + encode; 
+                                roomtype.RoomTypeCode = roomtype.RoomTypeCode + "|" + hotelRoomRS.HotelCode.Split('|')[1] + "|" + hotelRoomRS.SourceId + encode;
                                 roomtype.TotalPrice = Math.Round(roomtype.TotalPrice * ConversionRate, 2);
 
                                 HotelBookingEngine.CancelPenaltiesType newPolicy = new HotelBookingEngine.CancelPenaltiesType();
@@ -627,7 +616,7 @@ namespace HotelSources
 
                                 if (!string.IsNullOrEmpty(meal))
                                 {
-                                    var rooms = MealType.Where(o => meal.ToString().ToUpper().Split(',').Contains(MapHotelBoardBasis.GetMappedBoardBasis(o.ToUpper()))).ToList();
+                                    var rooms = MealType.Where(o => meal.ToUpper().Split(',').Contains(MapHotelBoardBasis.GetMappedBoardBasis(o.ToUpper()))).ToList();
 
                                     if (RoomRequested.Count() == rooms.Count()) AllRTypes.Add(roomtype);
                                 }
@@ -684,7 +673,7 @@ namespace HotelSources
 
                 }
 
-                if (pRequest != string.Empty && Convert.ToString(ConfigurationManager.AppSettings["IsBookingLive"]) == "1" && GetSupplierRS(pRequest, ref xmlString))
+                if (pRequest != string.Empty && ConfigurationManager.AppSettings["IsBookingLive"] == "1" && GetSupplierRS(pRequest, ref xmlString))
                 {
                     try
                     {
@@ -708,7 +697,7 @@ namespace HotelSources
 
                 Audit.SaveXml("WHL/Booking/RS_" + traceid, xmlString);
 
-                if (Convert.ToString(ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1")
+                if (ConfigurationManager.AppSettings["IsSaveBookingLogs"] == "1")
                     Audit.CopyLogsByTraceId(traceid, BookRequest.FileBookingId, "WHL");
             }
             else
@@ -773,12 +762,12 @@ namespace HotelSources
                         rooms = lstTypeOfRooms.Where(o => o.NumOfPax == BookRequest.Rooms[i].TotalAdult + BookRequest.Rooms[i].TotalChild).ToList();
                         extraBed = false;
                     }
-                    roomtype = rooms[0].RoomType.ToString().Split('-')[0];
+                    roomtype = rooms[0].RoomType.Split('-')[0];
                 }
                 else
                 {
                     var rooms = lstTypeOfRooms.Where(o => o.NumOfPax == BookRequest.Rooms[i].TotalAdult + BookRequest.Rooms[i].TotalChild && o.Extrabed == false).ToList();
-                    roomtype = rooms[0].RoomType.ToString().Split('-')[0];
+                    roomtype = rooms[0].RoomType.Split('-')[0];
                     extraBed = false;
                 }
 
@@ -900,7 +889,7 @@ namespace HotelSources
                         {
                             Audit.SaveXml("WHL/Cancel/RS_" + traceid, sResponse);
 
-                            if (Convert.ToString(ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1")
+                            if (ConfigurationManager.AppSettings["IsSaveBookingLogs"] == "1")
                                 Audit.CopyLogsByTraceId(traceid, CancelRequest.FileBookingId, "WHL");
 
                             XmlDocument doc = new XmlDocument();
