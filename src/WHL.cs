@@ -355,7 +355,7 @@ namespace HotelSources
 
         private string GetRoomRS(string pPriceRS, string hotelId)
         {
-            string pHotelResonse = string.Empty;
+            string pHotelResponse = string.Empty;
             try
             {
                 string[] hotelid = hotelId.Split('|');
@@ -427,12 +427,12 @@ namespace HotelSources
                                 RoomBasics = new List<string>();
                                 roomtype = new RoomsType();
                                 string AddDetail = string.Empty;
-                                foreach (XmlNode rooaddinfo in roomData.SelectNodes("remarks/remark"))
+                                foreach (XmlNode remark in roomData.SelectNodes("remarks/remark"))
                                 {
-                                    if (rooaddinfo.Attributes["code"] != null && rooaddinfo.Attributes["code"].InnerText.ToLower().Contains("promo"))
-                                        roomtype.Offer += (rooaddinfo.Attributes["code"] != null ? rooaddinfo.Attributes["code"].InnerText + "|" + rooaddinfo.Attributes["text"].InnerText : rooaddinfo.Attributes["text"].InnerText) + ",";
+                                    if (remark.Attributes["code"] != null && remark.Attributes["code"].InnerText.ToLower().Contains("promo"))
+                                        roomtype.Offer += (remark.Attributes["code"] != null ? remark.Attributes["code"].InnerText + "|" + remark.Attributes["text"].InnerText : remark.Attributes["text"].InnerText) + ",";
                                     else
-                                        roomtype.AdditionalDetails += rooaddinfo.Attributes["text"].InnerText + "<br/>";
+                                        roomtype.AdditionalDetails += remark.Attributes["text"].InnerText + "<br/>";
 
                                 }
                                 foreach (XmlNode rooms in roomData.SelectNodes("room"))
@@ -472,42 +472,42 @@ namespace HotelSources
                                 List<CommonCancelPolicy> CancelDetails = new List<CommonCancelPolicy>();
                                 HotelBookingEngine.CancelPenaltiesType CancelPolicies = new HotelBookingEngine.CancelPenaltiesType();
 
-                                XmlNodeList offmessagenode = roomData.SelectNodes("@deadline");
+                                XmlNodeList deadlineNodes = roomData.SelectNodes("@deadline");
 
                                 string strDeadLine = roomData.Attributes["deadline"].InnerText;
                                 int roomnum = 0;
 
                                 // When only dedline is returned from supplier start
-                                if (offmessagenode != null && offmessagenode.Count > 0)
+                                if (deadlineNodes != null && deadlineNodes.Count > 0)
                                 {
-                                    CommonCancelPolicy Cnclp = new CommonCancelPolicy();
+                                    CommonCancelPolicy cancelDetail = new CommonCancelPolicy();
                                     List<HotelBookingEngine.CancelPenaltyType> CancelPenalties = new List<HotelBookingEngine.CancelPenaltyType>();
-                                    HotelBookingEngine.CancelPenaltyType PanaltyDetails = new HotelBookingEngine.CancelPenaltyType();
+                                    HotelBookingEngine.CancelPenaltyType PenaltyDetails = new HotelBookingEngine.CancelPenaltyType();
 
-                                    PanaltyDetails.AmountPercent = new HotelBookingEngine.AmountPercentType();
-                                    PanaltyDetails.AmountPercent.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
-                                    PanaltyDetails.AmountPercent.Amount = Math.Round(roomtype.TotalPrice * ConversionRate, 2);
+                                    PenaltyDetails.AmountPercent = new HotelBookingEngine.AmountPercentType();
+                                    PenaltyDetails.AmountPercent.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
+                                    PenaltyDetails.AmountPercent.Amount = Math.Round(roomtype.TotalPrice * ConversionRate, 2);
 
-                                    Cnclp.Amount = Math.Round(roomtype.TotalPrice * ConversionRate);
-                                    Cnclp.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
-                                    Cnclp.Start = Convert.ToDateTime(roomData.Attributes["deadline"].InnerText).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
-                                    Cnclp.Room = roomnum.ToString();
-                                    CancelDetails.Add(Cnclp);
+                                    cancelDetail.Amount = Math.Round(roomtype.TotalPrice * ConversionRate);
+                                    cancelDetail.End = _searchRequest.Request.StayDateRange.Start.AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                    cancelDetail.Start = Convert.ToDateTime(roomData.Attributes["deadline"].InnerText).AddDays(-_searchRequest.Agent.PrePaymentDeadline);
+                                    cancelDetail.Room = roomnum.ToString();
+                                    CancelDetails.Add(cancelDetail);
                                     int Nights = _searchRequest.Request.StayDateRange.End.Subtract(_searchRequest.Request.StayDateRange.Start).Days;
-                                    PanaltyDetails.AmountPercent.NmbrOfNights = Nights;
-                                    CancelPolicy.getCancelPolicyDeadLine(ref PanaltyDetails, _searchRequest.Agent, Convert.ToDateTime(strDeadLine), _searchRequest.Request.StayDateRange.Start, traceid, "WHL", ref CancelPenalties);
+                                    PenaltyDetails.AmountPercent.NmbrOfNights = Nights;
+                                    CancelPolicy.getCancelPolicyDeadLine(ref PenaltyDetails, _searchRequest.Agent, Convert.ToDateTime(strDeadLine), _searchRequest.Request.StayDateRange.Start, traceid, "WHL", ref CancelPenalties);
 
 
                                     CancelPolicies.CancelPenalties = CancelPenalties.ToArray();
                                 }
                                 else
                                 {
-                                    CommonCancelPolicy Cnclp = new CommonCancelPolicy();
-                                    Cnclp.Amount = Math.Round(Convert.ToDecimal(roomData.Attributes["total"].InnerText) * ConversionRate, 2);
-                                    Cnclp.End = _searchRequest.Request.StayDateRange.Start;
-                                    Cnclp.Start = DateTime.Now;
-                                    Cnclp.Room = roomnum.ToString();
-                                    CancelDetails.Add(Cnclp);
+                                    CommonCancelPolicy cancelDetail = new CommonCancelPolicy();
+                                    cancelDetail.Amount = Math.Round(Convert.ToDecimal(roomData.Attributes["total"].InnerText) * ConversionRate, 2);
+                                    cancelDetail.End = _searchRequest.Request.StayDateRange.Start;
+                                    cancelDetail.Start = DateTime.Now;
+                                    cancelDetail.Room = roomnum.ToString();
+                                    CancelDetails.Add(cancelDetail);
                                     CancelPolicy.getDefaultCancelPolicy(ref CancelPolicies, _searchRequest.Request.StayDateRange.End);
                                 }
 
@@ -532,14 +532,14 @@ namespace HotelSources
                                     List<DateTime> Start = CancelDetails.OrderBy(i => i.Start).Select(o => o.Start).Distinct().ToList();
                                     if (Start[0].Date > DateTime.Now.Date)
                                     {
-                                        HotelBookingEngine.CancelPenaltyType ppertype = new HotelBookingEngine.CancelPenaltyType();
-                                        HotelBookingEngine.AmountPercentType ammp = new HotelBookingEngine.AmountPercentType();
-                                        ammp.Amount = 0;
-                                        ammp.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
-                                        ppertype.AmountPercent = ammp;
-                                        ppertype.Start = DateTime.Now.Date;
-                                        ppertype.End = Start[0].Date;
-                                        AllCancelPenalties.Add(ppertype);
+                                        HotelBookingEngine.CancelPenaltyType penalty = new HotelBookingEngine.CancelPenaltyType();
+                                        HotelBookingEngine.AmountPercentType amountPercent = new HotelBookingEngine.AmountPercentType();
+                                        amountPercent.Amount = 0;
+                                        amountPercent.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
+                                        penalty.AmountPercent = amountPercent;
+                                        penalty.Start = DateTime.Now.Date;
+                                        penalty.End = Start[0].Date;
+                                        AllCancelPenalties.Add(penalty);
                                     }
                                 }
 
@@ -548,14 +548,14 @@ namespace HotelSources
                                 for (int i = 0; i < DateList.Count(); i++)
                                 {
                                     List<CommonCancelPolicy> SameCntl = CancelDetails.Where(o => o.Start.Date <= Convert.ToDateTime(DateList[i].Split('_')[0]).Date && o.End.Date >= Convert.ToDateTime(DateList[i].Split('_')[1]).Date).ToList();
-                                    HotelBookingEngine.CancelPenaltyType ppertype = new HotelBookingEngine.CancelPenaltyType();
-                                    HotelBookingEngine.AmountPercentType ammp = new HotelBookingEngine.AmountPercentType();
-                                    ammp.Amount = SameCntl.Sum(o => o.Amount);
-                                    ammp.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
-                                    ppertype.AmountPercent = ammp;
-                                    ppertype.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
-                                    ppertype.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
-                                    AllCancelPenalties.Add(ppertype);
+                                    HotelBookingEngine.CancelPenaltyType penalty = new HotelBookingEngine.CancelPenaltyType();
+                                    HotelBookingEngine.AmountPercentType amountPercent = new HotelBookingEngine.AmountPercentType();
+                                    amountPercent.Amount = SameCntl.Sum(o => o.Amount);
+                                    amountPercent.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
+                                    penalty.AmountPercent = amountPercent;
+                                    penalty.Start = Convert.ToDateTime(DateList[i].Split('_')[0]).Date;
+                                    penalty.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
+                                    AllCancelPenalties.Add(penalty);
                                 }
 
 
@@ -567,15 +567,15 @@ namespace HotelSources
                                 {
                                     if (AllCancelDetails.Count > 0 && AllCancelPenalties.Count() == 1)
                                     {
-                                        HotelBookingEngine.CancelPenaltyType ppertype = new HotelBookingEngine.CancelPenaltyType();
-                                        HotelBookingEngine.AmountPercentType ammp = new HotelBookingEngine.AmountPercentType();
-                                        ammp.Amount = AllCancelPenalties[0].AmountPercent.Amount;
-                                        ammp.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
-                                        ppertype.AmountPercent = ammp;
-                                        ppertype.Start = DateTime.Now.Date;
-                                        ppertype.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
+                                        HotelBookingEngine.CancelPenaltyType penalty = new HotelBookingEngine.CancelPenaltyType();
+                                        HotelBookingEngine.AmountPercentType amountPercent = new HotelBookingEngine.AmountPercentType();
+                                        amountPercent.Amount = AllCancelPenalties[0].AmountPercent.Amount;
+                                        amountPercent.BasisType = HotelBookingEngine.AmountPercentTypeBasisType.FullStay;
+                                        penalty.AmountPercent = amountPercent;
+                                        penalty.Start = DateTime.Now.Date;
+                                        penalty.End = Convert.ToDateTime(DateList[i].Split('_')[1]).Date;
                                         AllCancelPenalties.Clear();
-                                        AllCancelPenalties.Add(ppertype);
+                                        AllCancelPenalties.Add(penalty);
                                     }
 
                                     cancelrule = cancelrule + " " + AllCancelPenalties[i].Start.Date.ToString("dd/MM/yyyy") + " - " + AllCancelPenalties[i].End.Date.ToString("dd/MM/yyyy") + " - " + AllCancelPenalties[i].AmountPercent.Amount.ToString() + " ";
@@ -629,23 +629,23 @@ namespace HotelSources
 
                             hotelRoomRS.RoomTypes = AllRTypes.ToArray();
 
-                            pHotelResonse = Common.Serialize(hotelRoomRS);
+                            pHotelResponse = Common.Serialize(hotelRoomRS);
 
 
                         }
                     }
                 }
                 else
-                    pHotelResonse = Audit.SerializeError("No Record Found", traceid);
+                    pHotelResponse = Audit.SerializeError("No Record Found", traceid);
             }
 
             catch (Exception ex)
             {
-                pHotelResonse = Audit.SerializeError(ex.Message, traceid);
+                pHotelResponse = Audit.SerializeError(ex.Message, traceid);
                 Audit.Add(traceid, EventType.SearchHRoom.ToString(), ex.Message, ex.ToString(), "WHL", false, "", "", 0, 0);
             }
 
-            return pHotelResonse;
+            return pHotelResponse;
 
         }
 
@@ -710,7 +710,7 @@ namespace HotelSources
         private string GetBookingRQ(HotelBookRQ BookRequest)
         {
             var lstTypeOfRooms = new List<TypeOfRooms>();
-            string[] Hids = BookRequest.Accommodation.RoomTypeCode.Split('^');
+            string[] roomCodes = BookRequest.Accommodation.RoomTypeCode.Split('^');
             var sb = new StringBuilder();
             sb.Append("<?xml version='1.0' encoding='UTF-8'?>");
             sb.Append("<envelope>");
@@ -723,19 +723,19 @@ namespace HotelSources
             sb.Append("<distributor>5</distributor>");
             sb.Append("</header>");
             sb.Append("<query type='book' product='hotel'>");
-            sb.Append("<search number='" + Hids[0].Split('|')[2] + "'/>");
+            sb.Append("<search number='" + roomCodes[0].Split('|')[2] + "'/>");
             sb.Append("<synchronous value='false'/>");
             sb.Append("<nationality>" + BookRequest.GeneralInfo.ClientNationality + "</nationality>");
             sb.Append("<checkin date='" + BookRequest.StayDateRange.Start.ToString("yyyy-MM-dd") + "'/>");
             sb.Append("<checkout date='" + BookRequest.StayDateRange.End.ToString("yyyy-MM-dd") + "'/>");
-            sb.Append("<city code='" + Hids[0].Split('|')[0] + "'/>");
+            sb.Append("<city code='" + roomCodes[0].Split('|')[0] + "'/>");
             sb.Append("<availonly value='true'/>");
-            sb.Append("<hotel code='" + Hids[Hids.Length - 1].Split('|')[Hids[Hids.Length - 1].Split('|').Length - 3] + "' agreement='" + Hids[0].Split('|')[1] + "'/>");
+            sb.Append("<hotel code='" + roomCodes[roomCodes.Length - 1].Split('|')[roomCodes[roomCodes.Length - 1].Split('|').Length - 3] + "' agreement='" + roomCodes[0].Split('|')[1] + "'/>");
             sb.Append("<reference code='BOOK" + new Random().Next(90000, 100000).ToString() + "'/>");
             sb.Append("<details>");
 
 
-            foreach (string Type in Hids)
+            foreach (string Type in roomCodes)
             {
                 var RoomObj = new TypeOfRooms();
                 if (Type.Split('|')[3].Split('-').Length > 1)
@@ -864,26 +864,26 @@ namespace HotelSources
             {
                 if (getCredentials(CancelRequest.AgentSupplierMapping))
                 {
-                    StringBuilder strPreallocation = new StringBuilder();
+                    StringBuilder sbCancel = new StringBuilder();
 
-                    strPreallocation.Append("<?xml version='1.0' encoding='UTF-8'?>");
-                    strPreallocation.Append("<envelope>");
-                    strPreallocation.Append("<header>");
-                    strPreallocation.Append("<actor>" + _ClientId + "</actor>");
-                    strPreallocation.Append("<user>" + _userName + "</user>");
-                    strPreallocation.Append("<password>" + _password + "</password>");
-                    strPreallocation.Append("<version>1.6.1</version>");
-                    strPreallocation.Append("<timestamp>" + DateTime.Now.ToString("yyyyMMddHHmmss") + "</timestamp>");
-                    strPreallocation.Append("</header>");
-                    strPreallocation.Append("<query type='cancel' product='hotel'>");
-                    strPreallocation.Append("<reference code='" +
+                    sbCancel.Append("<?xml version='1.0' encoding='UTF-8'?>");
+                    sbCancel.Append("<envelope>");
+                    sbCancel.Append("<header>");
+                    sbCancel.Append("<actor>" + _ClientId + "</actor>");
+                    sbCancel.Append("<user>" + _userName + "</user>");
+                    sbCancel.Append("<password>" + _password + "</password>");
+                    sbCancel.Append("<version>1.6.1</version>");
+                    sbCancel.Append("<timestamp>" + DateTime.Now.ToString("yyyyMMddHHmmss") + "</timestamp>");
+                    sbCancel.Append("</header>");
+                    sbCancel.Append("<query type='cancel' product='hotel'>");
+                    sbCancel.Append("<reference code='" +
                                             CancelRequest.SupplierRef +
                                             "'/>");
-                    strPreallocation.Append("</query>");
-                    strPreallocation.Append("</envelope>");
+                    sbCancel.Append("</query>");
+                    sbCancel.Append("</envelope>");
 
-                    Audit.SaveXml("WHL/Cancel/RQ_" + traceid, strPreallocation.ToString());
-                    if (GetSupplierRS(strPreallocation.ToString(), ref sResponse))
+                    Audit.SaveXml("WHL/Cancel/RQ_" + traceid, sbCancel.ToString());
+                    if (GetSupplierRS(sbCancel.ToString(), ref sResponse))
                     {
                         try
                         {
@@ -1108,7 +1108,7 @@ namespace HotelSources
             }
         }
 
-        private string getCounrty(string code)
+        private string getCountry(string code)
         {
             switch (code)
             {
